@@ -61,15 +61,15 @@ namespace Halo3StatisticsViewer
                 Games.Add(GameID, new GameLocation(Page-1, Pages[Page][GameID]));
             if (GameID == -1)
             {
-                // A player is finished on Created or Errored. A game counts as finished only on
-                // Created or Existed.
-                PlayerIsFinished = Finished == Halo3StastisticsDownloader.Result.Created ||
-                    Finished == Halo3StastisticsDownloader.Result.Errored;
-                PlayerError = Finished == Halo3StastisticsDownloader.Result.Errored;
+                // A player is finished on GameParsed or Error. A game counts as finished only on
+                // GameParsed or GameNotNeeded.
+                PlayerIsFinished = Finished == Halo3StastisticsDownloader.Result.GameParsed ||
+                    Finished == Halo3StastisticsDownloader.Result.Error;
+                PlayerError = Finished == Halo3StastisticsDownloader.Result.Error;
             }
             else
-                Games[GameID].Finished = Finished == Halo3StastisticsDownloader.Result.Created ||
-                    Finished == Halo3StastisticsDownloader.Result.Existed;
+                Games[GameID].Finished = Finished == Halo3StastisticsDownloader.Result.GameParsed ||
+                    Finished == Halo3StastisticsDownloader.Result.GameNotNeeded;
             // The "Errored Games" square is checked for completion on every update, since it may
             // never get an overall result.
             if (PlayerIsFinished || Player == "Errored Games")
@@ -123,15 +123,15 @@ namespace Halo3StatisticsViewer
             // Results not listed here leave the game's pixel unchanged.
             switch (Finished)
             {
-                case Halo3StastisticsDownloader.Result.Errored:
-                case Halo3StastisticsDownloader.Result.NoFileExists:
+                case Halo3StastisticsDownloader.Result.Error:
+                case Halo3StastisticsDownloader.Result.DBError:
                     User.SetPixel(Games[GameID].Number, Games[GameID].Page, Color.Red);
                     break;
-                case Halo3StastisticsDownloader.Result.Started:
+                case Halo3StastisticsDownloader.Result.Starting:
                     User.SetPixel(Games[GameID].Number, Games[GameID].Page, Color.Yellow);
                     break;
-                case Halo3StastisticsDownloader.Result.Created:
-                case Halo3StastisticsDownloader.Result.Existed:
+                case Halo3StastisticsDownloader.Result.GameParsed:
+                case Halo3StastisticsDownloader.Result.GameNotNeeded:
                     User.SetPixel(Games[GameID].Number, Games[GameID].Page, Color.Green);
                     break;
             }

@@ -971,7 +971,7 @@ namespace Halo3StastisticsDownloader
                 }
 
                 int GamertagID = Database.Players.GetID(d.Players[i]);
-                int GamertagColorID1 = Database.Colors.GetID(d.PlayerColors[i]);
+                string GamertagColorID1 = Database.Colors.GetID(d.PlayerColors[i]);
 
                 int Victory = 0;
                 // When every rank is 0 or unparsed, everyone counts as a winner.
