@@ -136,6 +136,8 @@ namespace Halo3StastisticsDownloader
 				{
 					Thread.Sleep(500);
 				}
+				// The pool's threads run until cancelled, as when the viewer's Download form closes.
+				Data.Cancel = true;
 			}
 			catch (System.Security.SecurityException)
 			{

@@ -324,7 +324,7 @@ namespace Halo3StastisticsDownloader
             cmdPlayerGameUpdate.Prepare();
 
             // The parameter order here starts with GameID and PlayerID, unlike the update command.
-            cmdPlayerGameAdd = new OleDbCommand("Insert Into PlayerGames (GameID, PlayerID, Color, Win, Rank, Score, Kills, Assists, Deaths, KillDeathSpread, Suicides, Betrayals, Weapons, Melee, Grenades, Vehicle, Other, Headshots) Select = [nGameID], [nPlayerID],[szColor],[nWin], [nRank], [nScore], [nKills], [nAssists], [nDeaths], [nKillDeathSpread], [nSuicides], [nBetrayals], [nWeapons], [nMelee], [nGrenades], [nVehicle], [nOther], [nHeadshots];", Connection);
+            cmdPlayerGameAdd = new OleDbCommand("Insert Into PlayerGames (GameID, PlayerID, Color, Win, Rank, Score, Kills, Assists, Deaths, KillDeathSpread, Suicides, Betrayals, Weapons, Melee, Grenades, Vehicle, Other, Headshots) Select [nGameID], [nPlayerID],[szColor],[nWin], [nRank], [nScore], [nKills], [nAssists], [nDeaths], [nKillDeathSpread], [nSuicides], [nBetrayals], [nWeapons], [nMelee], [nGrenades], [nVehicle], [nOther], [nHeadshots];", Connection);
             cmdPlayerGameAdd.Parameters.Add(new OleDbParameter("nGameID", OleDbType.Integer));
             cmdPlayerGameAdd.Parameters.Add(new OleDbParameter("nPlayerID", OleDbType.Integer));
             cmdPlayerGameAdd.Parameters.Add(new OleDbParameter("szColor", OleDbType.VarChar, 6));
