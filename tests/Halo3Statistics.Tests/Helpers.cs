@@ -79,7 +79,8 @@ namespace Halo3Statistics.Tests
             + "medal|headshot|Headshot|A kill by a headshot\nmedal|double_kill|Double Kill|Two kills at once\n";
 
         /// <summary>
-        /// count free-for-all games of Alpha and Bravo, one a day back from start, ids from firstId.
+        /// count free-for-all games of Alpha and Bravo, one a day back from start, ids from firstId,
+        /// on two maps by turns.
         /// </summary>
         public static string FreeForAll(int firstId, int count, DateTime start, string flags = "")
         {
@@ -87,7 +88,7 @@ namespace Halo3Statistics.Tests
             for (int i = 0; i < count; i++)
             {
                 int id = firstId + i;
-                data.AppendFormat("game|{0}|{1}|Slayer|Guardian|Lone Wolves|0:10:00|Kills|Deaths{2}\n", id, start.AddDays(-i).ToString("G", new CultureInfo("en-US")), flags);
+                data.AppendFormat("game|{0}|{1}|Slayer|{2}|Lone Wolves|0:10:00|Kills|Deaths{3}\n", id, start.AddDays(-i).ToString("G", new CultureInfo("en-US")), i % 2 == 0 ? "Guardian" : "Foundry", flags);
                 data.AppendFormat("player|{0}|Alpha|3a5f9e|1|15|15|2|5|0|0|4|15|5|Battle Rifle:12,Magnum:3|headshot:4,double_kill:1|Bravo:15\n", id);
                 data.AppendFormat("player|{0}|Bravo|e8e8e8|2|5|5|1|15|1|0|1|5|15|Magnum:5|headshot:1|Alpha:5\n", id);
             }
