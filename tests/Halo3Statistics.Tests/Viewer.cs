@@ -22,7 +22,8 @@ namespace Halo3Statistics.Tests
         /// registry, both programs that record how they were called.
         /// </summary>
         protected static readonly string Home = NewFolder();
-        protected readonly string home = NewFolder();
+        /// <summary>This test's HOME for the downloader, whose data folder the viewer uses too.</summary>
+        protected readonly string testHome = NewFolder();
         protected readonly List<string> unexpectedDialogs = new List<string>();
         protected Func<Form, bool> answer = form => false;
         protected frmMain window;
@@ -41,7 +42,7 @@ namespace Halo3Statistics.Tests
 
         protected Viewer()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(testHome, ".local", "share"));
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             WebRequest.DefaultWebProxy = null;
         }
@@ -55,7 +56,7 @@ namespace Halo3Statistics.Tests
 
         protected string DataFolder
         {
-            get { return Helpers.DataFolder(home); }
+            get { return Helpers.DataFolder(testHome); }
         }
 
         /// <summary>Runs action while a timer hands each modal dialog to answer; one it doesn't take is closed and recorded.</summary>
@@ -120,7 +121,7 @@ namespace Halo3Statistics.Tests
         /// <summary>Makes a database of that name in this test's data folder, with the games that the downloader stores from the site.</summary>
         protected void Download(string database, string games, string player)
         {
-            RunDownloader(home, StartSite(Weapons + games), "/Database", database, "/Player", player);
+            RunDownloader(testHome, StartSite(Weapons + games), "/Database", database, "/Player", player);
         }
 
         protected void SelectDatabase(string name)

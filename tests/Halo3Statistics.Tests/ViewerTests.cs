@@ -19,6 +19,14 @@ namespace Halo3Statistics.Tests
     {
         static readonly DateTime December = new DateTime(2008, 12, 4, 20, 0, 0);
 
+        /// <summary>Opens the window with an empty database, Friends, in the data folder.</summary>
+        void OpenWithEmptyDatabase()
+        {
+            Directory.CreateDirectory(DataFolder);
+            File.Copy("CleanStats.mdb", Path.Combine(DataFolder, "Friends.mdb"));
+            Open();
+        }
+
         void OpenWithGames()
         {
             Download("Friends", TeamGame + FreeForAll(1000, 4, December), "Alpha");
@@ -35,9 +43,7 @@ namespace Halo3Statistics.Tests
         [Fact]
         public void StartFillsReportTreeAndListsDatabases()
         {
-            Directory.CreateDirectory(DataFolder);
-            File.Copy("CleanStats.mdb", Path.Combine(DataFolder, "Friends.mdb"));
-            Open();
+            OpenWithEmptyDatabase();
 
             Assert.True(window.Visible);
             Assert.Equal(new[] { "All Players", "Player" }, Field<TreeView>("treeReports").Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -48,9 +54,7 @@ namespace Halo3Statistics.Tests
         [Fact]
         public void NewSelectAndDeleteDatabase()
         {
-            Directory.CreateDirectory(DataFolder);
-            File.Copy("CleanStats.mdb", Path.Combine(DataFolder, "Friends.mdb"));
-            Open();
+            OpenWithEmptyDatabase();
             answer = form => Press(form, "OK", "Mine") || Press(form, "Yes");
 
             Click("newDatabaseToolStripMenuItem_Click");
@@ -69,9 +73,7 @@ namespace Halo3Statistics.Tests
         [Fact]
         public void AddPlayerListsAndSelectsIt()
         {
-            Directory.CreateDirectory(DataFolder);
-            File.Copy("CleanStats.mdb", Path.Combine(DataFolder, "Friends.mdb"));
-            Open();
+            OpenWithEmptyDatabase();
             SelectDatabase("Friends");
             string typed = " Alpha ";
             answer = form => Press(form, "OK", typed);
