@@ -26,7 +26,7 @@ namespace Halo3Statistics.Tests
         {
             string game = Weapons + FreeForAll(1000, 1, new DateTime(2008, 12, 5, 20, 0, 0));
             RunDownloader(testHome, StartSite(game), "/Database", "Friends", "/Player", "Alpha");
-            Query(Path.Combine(DataFolder, "Friends.mdb"), "update Players set LastDownload = '2008-12-01 00:00:00'; update PlayerGames set Kills = 0 where PlayerID = 1");
+            Query(Path.Combine(DataFolder, "Friends.mdb"), "update Players set LastDownload = ?; update PlayerGames set Kills = ? where PlayerID = ?", new DateTime(2008, 12, 1), 0, 1);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + (port != 0 ? port : StartSite(game + FreeForAll(900, 1, new DateTime(2008, 11, 1, 20, 0, 0)))));
             Open();
             SelectDatabase("Friends");
@@ -68,7 +68,7 @@ namespace Halo3Statistics.Tests
             Assert.Equal("Finished Downloading!", title);
             Assert.Equal(players.Split(',').Concat(new[] { "Errored Games" }), tiles.Keys);
             Assert.All(tiles.Values, t => Assert.False(t.PlayerError));
-            Assert.Equal(alphaKillsPerGame > 0 ? 2L : 1L, Scalar(Path.Combine(DataFolder, "Friends.mdb"), "select count(*) from Games where ErrorCount = 0"));
+            Assert.Equal(alphaKillsPerGame > 0 ? 2L : 1L, Scalar(Path.Combine(DataFolder, "Friends.mdb"), "select count(*) from Games where ErrorCount = ?", 0));
             DataGridViewRow alpha = Field<DataGridView>("Data").Rows[0];
             Assert.Equal(new object[] { "Alpha", alphaKillsPerGame }, new[] { alpha.Cells[0].Value, alpha.Cells[1].Value });
         }

@@ -32,19 +32,19 @@ namespace Halo3Statistics.Tests
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha");
 
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
-            Assert.Equal(27L, Scalar(db, "select count(*) from Games where ErrorCount = 0 and GameTypeID is not null"));
+            Assert.Equal(27L, Scalar(db, "select count(*) from Games where ErrorCount = ? and GameTypeID is not null", 0));
             foreach (object[] game in Query(db, "select GameID from Games"))
                 Assert.True(File.Exists(Path.Combine(DataFolder(home), "Cache", ((int)game[0] % 100).ToString(), game[0].ToString(), "html.zip")));
             // Alpha is second on the winning team and gets the team's rank; Bravo is first on the losing one.
-            object[] alpha = Query(db, "select Win, Rank, Kills, Contribution, Skill from PlayerGames join Players using (PlayerID) where GameID = 500 and Player = 'Alpha'")[0];
+            object[] alpha = Query(db, "select Win, Rank, Kills, Contribution, Skill from PlayerGames join Players using (PlayerID) where GameID = ? and Player = ?", 500, "Alpha")[0];
             Assert.Equal(new object[] { 1, 1, 20 }, alpha.Take(3));
             Assert.True((double)alpha[3] > 0 && (double)alpha[4] > 0);
-            Assert.Equal(new object[] { -1, 2 }, Query(db, "select Win, Rank from PlayerGames join Players using (PlayerID) where GameID = 500 and Player = 'Bravo'")[0]);
-            Assert.Equal(6, Scalar(db, "select MedalCount from GameMedals join Medals using (MedalID) where GameID = 500 and PlayerID = 1 and MedalName = 'Headshot'"));
-            Assert.Equal(new object[] { 20, true }, Query(db, "select KillCount, WasDestruction from GameKills join Weapons using (WeaponID) where GameID = 500 and PlayerID = 1 and WeaponName = 'Battle Rifle'")[0]);
-            Assert.Equal(12, Scalar(db, "select Kills from GamePvP join Players on OpponentID = Players.PlayerID where GameID = 500 and GamePvP.PlayerID = 1 and Player = 'Bravo'"));
-            Assert.Equal(20, Scalar(db, "select FieldStatValue from GameFieldStats join FieldStats using (FieldStatID) where GameID = 500 and PlayerID = 1 and FieldStatName = 'Kills'"));
-            Assert.IsType<DateTime>(Scalar(db, "select LastDownload from Players where Player = 'Alpha'"));
+            Assert.Equal(new object[] { -1, 2 }, Query(db, "select Win, Rank from PlayerGames join Players using (PlayerID) where GameID = ? and Player = ?", 500, "Bravo")[0]);
+            Assert.Equal(6, Scalar(db, "select MedalCount from GameMedals join Medals using (MedalID) where GameID = ? and PlayerID = ? and MedalName = ?", 500, 1, "Headshot"));
+            Assert.Equal(new object[] { 20, true }, Query(db, "select KillCount, WasDestruction from GameKills join Weapons using (WeaponID) where GameID = ? and PlayerID = ? and WeaponName = ?", 500, 1, "Battle Rifle")[0]);
+            Assert.Equal(12, Scalar(db, "select Kills from GamePvP join Players on OpponentID = Players.PlayerID where GameID = ? and GamePvP.PlayerID = ? and Player = ?", 500, 1, "Bravo"));
+            Assert.Equal(20, Scalar(db, "select FieldStatValue from GameFieldStats join FieldStats using (FieldStatID) where GameID = ? and PlayerID = ? and FieldStatName = ?", 500, 1, "Kills"));
+            Assert.IsType<DateTime>(Scalar(db, "select LastDownload from Players where Player = ?", "Alpha"));
 
             Assert.DoesNotContain("Finished Player", RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha"));
         }
@@ -58,7 +58,7 @@ namespace Halo3Statistics.Tests
 
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
             Assert.Equal(new object[] { 500, 0 }, Query(db, "select GameID, ErrorCount from Games").Single());
-            Assert.Equal(4L, Scalar(db, "select count(*) from PlayerGames where GameID = 500"));
+            Assert.Equal(4L, Scalar(db, "select count(*) from PlayerGames where GameID = ?", 500));
         }
 
         [Fact]
@@ -67,14 +67,14 @@ namespace Halo3Statistics.Tests
             string home = NewFolder();
             RunDownloader(home, StartSite(Weapons + TeamGame), "/Database", "Friends", "/Player", "Alpha");
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
-            Query(db, "update PlayerGames set Kills = 0; update Games set Duration = 0");
+            Query(db, "update PlayerGames set Kills = ?; update Games set Duration = ?", 0, 0);
 
             // The site no longer has the game's page: only the cache does.
             int port = StartSite(Weapons + TeamGame.Replace("Kills|Assists", "Kills|Assists|missing"));
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha", "/ForceUpdate");
 
             Assert.Equal(new object[] { 720, 0 }, Query(db, "select Duration, ErrorCount from Games").Single());
-            Assert.Equal(20, Scalar(db, "select Kills from PlayerGames join Players using (PlayerID) where Player = 'Alpha'"));
+            Assert.Equal(20, Scalar(db, "select Kills from PlayerGames join Players using (PlayerID) where Player = ?", "Alpha"));
         }
 
         [Fact]
@@ -88,10 +88,10 @@ namespace Halo3Statistics.Tests
             int port = StartSite(games + FreeForAll(900, 1, December.AddMonths(-1)));
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha");
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
-            Assert.Equal(0L, Scalar(db, "select count(*) from Games where GameID = 900"));
+            Assert.Equal(0L, Scalar(db, "select count(*) from Games where GameID = ?", 900));
 
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha", "/CheckAll");
-            Assert.Equal(0, Scalar(db, "select ErrorCount from Games where GameID = 900"));
+            Assert.Equal(0, Scalar(db, "select ErrorCount from Games where GameID = ?", 900));
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace Halo3Statistics.Tests
             string home = NewFolder();
             RunDownloader(home, StartSite(Weapons + FreeForAll(1000, 6, December)), "/Database", "Friends", "/Player", "Alpha", "/ThreadCount", "2");
 
-            Assert.Equal(6L, Scalar(Path.Combine(DataFolder(home), "Friends.mdb"), "select count(*) from Games where ErrorCount = 0"));
+            Assert.Equal(6L, Scalar(Path.Combine(DataFolder(home), "Friends.mdb"), "select count(*) from Games where ErrorCount = ?", 0));
         }
 
         [Fact]
@@ -108,7 +108,7 @@ namespace Halo3Statistics.Tests
         {
             string home = NewFolder();
             int port = StartSite(Weapons + FreeForAll(1000, 1, December) + FreeForAll(1001, 1, December, "|missing") + FreeForAll(1002, 1, December, "|disabled"));
-            RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha");
+            Assert.Contains("Page not valid for game 1002", RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha"));
 
             Assert.Contains("Error while downloading web page for game 1001", File.ReadAllText(Path.Combine(DataFolder(home), "Errors.txt")));
             using (OleDbConnection connection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(DataFolder(home), "Friends.mdb") + ";"))

@@ -52,27 +52,31 @@ namespace Halo3Statistics.Tests
             }
         }
 
-        public static List<object[]> Query(string database, string sql)
+        public static List<object[]> Query(string database, string sql, params object[] values)
         {
             List<object[]> rows = new List<object[]>();
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + database + ";FailIfMissing=True"))
             {
                 connection.Open();
                 using (SqliteCommand command = new SqliteCommand(sql, connection))
-                using (SqliteDataReader reader = command.ExecuteReader())
-                    while (reader.Read())
-                    {
-                        object[] row = new object[reader.FieldCount];
-                        reader.GetValues(row);
-                        rows.Add(row);
-                    }
+                {
+                    foreach (object value in values)
+                        command.Parameters.Add(new SqliteParameter { Value = value });
+                    using (SqliteDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                        {
+                            object[] row = new object[reader.FieldCount];
+                            reader.GetValues(row);
+                            rows.Add(row);
+                        }
+                }
             }
             return rows;
         }
 
-        public static object Scalar(string database, string sql)
+        public static object Scalar(string database, string sql, params object[] values)
         {
-            return Query(database, sql)[0][0];
+            return Query(database, sql, values)[0][0];
         }
 
         public const string Weapons = "weapon|Battle Rifle|A burst rifle\nweapon|Magnum|A sidearm\n"

@@ -81,7 +81,7 @@ namespace Halo3Statistics.Tests
             Click("addToolStripMenuItem_Click");
             ComboBox players = Field<ComboBox>("cboPlayers");
             Assert.Equal("Alpha", players.Text);
-            Assert.IsType<DateTime>(Scalar(Path.Combine(DataFolder, "Friends.mdb"), "select LastDownload from Players where Player = 'Alpha'"));
+            Assert.IsType<DateTime>(Scalar(Path.Combine(DataFolder, "Friends.mdb"), "select LastDownload from Players where Player = ?", "Alpha"));
 
             typed = "";
             Click("addToolStripMenuItem_Click");
