@@ -106,7 +106,7 @@ namespace StatsSite
         /// <summary>
         /// The page for a request target (the whole URL in proxy form, or only its path), or null.
         /// </summary>
-        public string Page(string target)
+        string Page(string target)
         {
             int q = target.IndexOf('?');
             string path = q < 0 ? target : target.Substring(0, q);
@@ -146,7 +146,7 @@ namespace StatsSite
             return html.ToString();
         }
 
-        // player|game|name|colour|rank|score|kills|assists|deaths|suicides|betrayals|headshots|stat 1|stat 2|weapon:kills,...|medal:count,...|opponent:kills,...
+        /// <summary>The items of a comma-separated field of a player record (see sample.txt).</summary>
         static string[] List(string field)
         {
             return field.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
