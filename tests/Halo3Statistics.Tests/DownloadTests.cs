@@ -24,7 +24,7 @@ namespace Halo3Statistics.Tests
         /// </summary>
         void Download(string handler, bool advanced, int port)
         {
-            string game = Weapons + FreeForAll(1000, 1, new DateTime(2008, 12, 5, 20, 0, 0));
+            string game = WeaponsAndMedals + FreeForAll(1000, 1, new DateTime(2008, 12, 5, 20, 0, 0));
             RunDownloader(testHome, StartSite(game), "/Database", "Friends", "/Player", "Alpha");
             Query(Path.Combine(DataFolder, "Friends.mdb"), "update Players set LastDownload = ?; update PlayerGames set Kills = ? where PlayerID = ?", new DateTime(2008, 12, 1), 0, 1);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + (port != 0 ? port : StartSite(game + FreeForAll(900, 1, new DateTime(2008, 11, 1, 20, 0, 0)))));

@@ -28,7 +28,7 @@ namespace Halo3Statistics.Tests
         public void PlayerJobStoresEveryPageOfGames()
         {
             string home = NewFolder();
-            int port = StartSite(Weapons + TeamGame + FreeForAll(1000, 26, December));
+            int port = StartSite(WeaponsAndMedals + TeamGame + FreeForAll(1000, 26, December));
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha");
 
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
@@ -53,7 +53,7 @@ namespace Halo3Statistics.Tests
         public void GameJobStoresThatGame()
         {
             string home = NewFolder();
-            int port = StartSite(Weapons + TeamGame + FreeForAll(1000, 2, December));
+            int port = StartSite(WeaponsAndMedals + TeamGame + FreeForAll(1000, 2, December));
             RunDownloader(home, port, "/Database", "Friends", "/Game", "500");
 
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
@@ -65,12 +65,12 @@ namespace Halo3Statistics.Tests
         public void ForceUpdateParsesCachedPagesAgain()
         {
             string home = NewFolder();
-            RunDownloader(home, StartSite(Weapons + TeamGame), "/Database", "Friends", "/Player", "Alpha");
+            RunDownloader(home, StartSite(WeaponsAndMedals + TeamGame), "/Database", "Friends", "/Player", "Alpha");
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
             Query(db, "update PlayerGames set Kills = ?; update Games set Duration = ?", 0, 0);
 
             // The site no longer has the game's page: only the cache does.
-            int port = StartSite(Weapons + TeamGame.Replace("Kills|Assists", "Kills|Assists|missing"));
+            int port = StartSite(WeaponsAndMedals + TeamGame.Replace("Kills|Assists", "Kills|Assists|missing"));
             RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha", "/ForceUpdate");
 
             Assert.Equal(new object[] { 720, 0 }, Query(db, "select Duration, ErrorCount from Games").Single());
@@ -81,7 +81,7 @@ namespace Halo3Statistics.Tests
         public void CheckAllChecksGamesOlderThanLastDownload()
         {
             string home = NewFolder();
-            string games = Weapons + FreeForAll(1000, 2, December);
+            string games = WeaponsAndMedals + FreeForAll(1000, 2, December);
             RunDownloader(home, StartSite(games), "/Database", "Friends", "/Player", "Alpha");
 
             // A game older than the last download shows up in the player's list.
@@ -98,7 +98,7 @@ namespace Halo3Statistics.Tests
         public void TwoThreadsStoreEveryGame()
         {
             string home = NewFolder();
-            RunDownloader(home, StartSite(Weapons + FreeForAll(1000, 6, December)), "/Database", "Friends", "/Player", "Alpha", "/ThreadCount", "2");
+            RunDownloader(home, StartSite(WeaponsAndMedals + FreeForAll(1000, 6, December)), "/Database", "Friends", "/Player", "Alpha", "/ThreadCount", "2");
 
             Assert.Equal(6L, Scalar(Path.Combine(DataFolder(home), "Friends.mdb"), "select count(*) from Games where ErrorCount = ?", 0));
         }
@@ -107,7 +107,7 @@ namespace Halo3Statistics.Tests
         public void MissingAndDisabledPagesStayErrored()
         {
             string home = NewFolder();
-            int port = StartSite(Weapons + FreeForAll(1000, 1, December) + FreeForAll(1001, 1, December, "|missing") + FreeForAll(1002, 1, December, "|disabled"));
+            int port = StartSite(WeaponsAndMedals + FreeForAll(1000, 1, December) + FreeForAll(1001, 1, December, "|missing") + FreeForAll(1002, 1, December, "|disabled"));
             Assert.Contains("Page not valid for game 1002", RunDownloader(home, port, "/Database", "Friends", "/Player", "Alpha"));
 
             Assert.Contains("Error while downloading web page for game 1001", File.ReadAllText(Path.Combine(DataFolder(home), "Errors.txt")));

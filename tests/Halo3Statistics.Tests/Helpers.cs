@@ -79,7 +79,7 @@ namespace Halo3Statistics.Tests
             return Query(database, sql, values)[0][0];
         }
 
-        public const string Weapons = "weapon|Battle Rifle|A burst rifle\nweapon|Magnum|A sidearm\n"
+        public const string WeaponsAndMedals = "weapon|Battle Rifle|A burst rifle\nweapon|Magnum|A sidearm\n"
             + "medal|headshot|Headshot|A kill by a headshot\nmedal|double_kill|Double Kill|Two kills at once\n";
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace Halo3Statistics.Tests
         /// <summary>Makes a database of that name in this test's data folder, with the games that the downloader stores from the site.</summary>
         protected void Download(string database, string games, string player)
         {
-            RunDownloader(testHome, StartSite(Weapons + games), "/Database", database, "/Player", player);
+            RunDownloader(testHome, StartSite(WeaponsAndMedals + games), "/Database", database, "/Player", player);
         }
 
         protected void SelectDatabase(string name)
