@@ -559,7 +559,7 @@ namespace Halo3StatisticsViewer
                     Graph.GraphPane.XAxis.Scale.MaxAuto = true;
                     Graph.GraphPane.YAxis.Scale.MinAuto = true;
                     Graph.GraphPane.YAxis.Scale.MaxAuto = true;
-                    if (Graph.GraphPane.Title.Text.StartsWith("Player:"))
+                    if (r.Name.StartsWith("Player:"))
                     {
                         Graph.GraphPane.Title.Text = cboPlayers.Text + " " + treeReports.SelectedNode.Text.Trim();
                     }

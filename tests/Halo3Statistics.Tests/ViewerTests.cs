@@ -123,6 +123,7 @@ namespace Halo3Statistics.Tests
 
             UI(() => compress.Checked = true);
             Assert.Equal(AxisType.Ordinal, Pane.XAxis.Type);
+            Assert.Equal("Alpha Kills over Time", Pane.Title.Text);
             UI(() => compress.Checked = false);
             Assert.Equal(AxisType.Date, Pane.XAxis.Type);
         }
