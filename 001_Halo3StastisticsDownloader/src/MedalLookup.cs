@@ -41,9 +41,9 @@ public class MedalLookup
     public int GetID(string Image)
     {
         // Short names ending in "40" are mapped to the "25" variant so both image sizes share one
-        // medal row; Replace changes every "40" in the name, not only the suffix.
+        // medal row; only the suffix is changed.
         if (Image.Length < 36 && Image.EndsWith("40")) // There are hq and non-hq images, this fixes it.
-            Image = Image.Replace("40", "25");
+            Image = Image.Substring(0, Image.Length - 2) + "25";
 
         if (Cache.ContainsKey(Image))
             return Cache[Image].ID;
@@ -64,7 +64,7 @@ public class MedalLookup
     public float GetDifficulty(string Image)
     {
         if (Image.Length < 36 && Image.EndsWith("40")) // There are hq and non-hq images, this fixes it.
-            Image = Image.Replace("40", "25");
+            Image = Image.Substring(0, Image.Length - 2) + "25";
         
         // Reads only the cache, so it throws KeyNotFoundException unless GetID has already loaded
         // this image.
@@ -73,7 +73,10 @@ public class MedalLookup
 
     public int GetID(string Image, string Name, string Description)
     {
-        // Unlike the one-argument GetID, no "40" to "25" mapping is done before the lookup here.
+        // The same "40" to "25" mapping as the one-argument GetID, which re-reads the row below.
+        if (Image.Length < 36 && Image.EndsWith("40")) // There are hq and non-hq images, this fixes it.
+            Image = Image.Substring(0, Image.Length - 2) + "25";
+
         if (Cache.ContainsKey(Image))
             return Cache[Image].ID;
 
@@ -198,8 +201,9 @@ public class LimitedCachedNamedLookup<Value, Key>
 
     private void UpdateLastN(Value Name)
     {
-        // Every hit appends, so a name can appear many times; evicting an older occurrence removes
-        // it from the cache even if it was used again later.
+        // A hit moves the name to the end, so each name appears once and the first is the least
+        // recently used.
+        LastNEntries.Remove(Name);
         LastNEntries.AddLast(Name);
         if (Cache.Count > MaxCount)
         {

@@ -61,6 +61,17 @@ namespace Halo3Statistics.Tests
         }
 
         [Fact]
+        public void MedalImagesOfBothSizesShareOneRow()
+        {
+            MedalLookup medals = new MedalLookup(connection);
+            int spree = medals.GetID("killing_spree40", "Killing Spree", "Five kills in a row");
+            Assert.Equal(spree, medals.GetID("killing_spree25"));
+            // Only the size at the end of the name is changed.
+            int kills = medals.GetID("kills_40_in_a_row25", "Forty Kills", "Forty kills in a row");
+            Assert.Equal(kills, medals.GetID("kills_40_in_a_row40"));
+        }
+
+        [Fact]
         public void DuplicatePvPRowIsReportedAndSkipped()
         {
             DatabaseHelper helper = new DatabaseHelper(connection);

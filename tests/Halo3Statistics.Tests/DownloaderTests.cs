@@ -22,6 +22,8 @@ namespace Halo3Statistics.Tests
             Assert.Contains("Invalid command line: You must specify a database.", usage);
             Assert.Contains("Invalid command line: You must specify a database.", RunDownloader(home, 0, "/Player", "Alpha"));
             Assert.Contains("Invalid command line: You must specify either a game, or a player, to download.", RunDownloader(home, 0, "/Database", "Friends"));
+            Assert.Contains("Invalid command line: A switch is missing its value.", RunDownloader(home, 0, "/Player", "Alpha", "/Database"));
+            Assert.Contains("Invalid command line: A number is not valid.", RunDownloader(home, 0, "/Database", "Friends", "/Game", "last"));
         }
 
         [Fact]
@@ -53,12 +55,30 @@ namespace Halo3Statistics.Tests
         public void GameJobStoresThatGame()
         {
             string home = NewFolder();
-            int port = StartSite(WeaponsAndMedals + TeamGame + FreeForAll(1000, 2, December));
+            // The page's first 2048 bytes end inside the "è" of the double kill's description.
+            string doubleKill = "Tuer deux adversaires en moins de quatre secondes, l'un après l'autre, sans être tué soi-même entre la première élimination et la deuxième";
+            string medals = WeaponsAndMedals.Replace("A kill by a headshot", "Tuer un adversaire d'une seule balle dans la tête, avec n'importe quelle arme de précision").Replace("Two kills at once", doubleKill);
+            int port = StartSite(medals + TeamGame + FreeForAll(1000, 2, December));
             RunDownloader(home, port, "/Database", "Friends", "/Game", "500");
 
             string db = Path.Combine(DataFolder(home), "Friends.mdb");
             Assert.Equal(new object[] { 500, 0 }, Query(db, "select GameID, ErrorCount from Games").Single());
             Assert.Equal(4L, Scalar(db, "select count(*) from PlayerGames where GameID = ?", 500));
+            Assert.Equal(doubleKill, Scalar(db, "select Description from Medals where MedalName = ?", "Double Kill"));
+        }
+
+        [Fact]
+        public void GameWithOnePlayersRowLeftIsStoredInFull()
+        {
+            string home = NewFolder();
+            // The page is missing, so the game keeps its placeholder row.
+            RunDownloader(home, StartSite(WeaponsAndMedals + TeamGame.Replace("Kills|Assists", "Kills|Assists|missing")), "/Database", "Friends", "/Game", "500");
+            string db = Path.Combine(DataFolder(home), "Friends.mdb");
+            Query(db, "insert into Players (Player) values (?); insert into PlayerGames (GameID, PlayerID, Kills) values (?, 1, ?)", "Alpha", 500, 0);
+
+            RunDownloader(home, StartSite(WeaponsAndMedals + TeamGame), "/Database", "Friends", "/Game", "500");
+            Assert.Equal(4L, Scalar(db, "select count(*) from PlayerGames where GameID = ? and Kills > ?", 500, 0));
+            Assert.True((double)Scalar(db, "select Contribution from PlayerGames where PlayerID = ?", 1) > 0);
         }
 
         [Fact]

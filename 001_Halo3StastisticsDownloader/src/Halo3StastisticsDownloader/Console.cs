@@ -71,8 +71,8 @@ namespace Halo3StastisticsDownloader
 					{
 						case "/DATABASE":
 							// Consumes the next argument as the value; a trailing switch with no
-							// value throws IndexOutOfRangeException, which the catch below does
-							// not handle.
+							// value throws IndexOutOfRangeException, which the catch below reports
+							// as an invalid command line.
 							database = args[++i];
 							// Strip a trailing ".mdb" in any case, because ".mdb" is appended
 							// again when the file is created from the template.
@@ -83,8 +83,8 @@ namespace Halo3StastisticsDownloader
 							player = args[++i];
 							break;
 						case "/GAME":
-							// A non-numeric value throws FormatException; a value of zero counts
-							// as no game given.
+							// A non-numeric value throws FormatException, reported as an invalid
+							// command line; a value of zero counts as no game given.
 							game = int.Parse(args[++i]);
 							break;
 						case "/FORCEUPDATE":
@@ -143,6 +143,14 @@ namespace Halo3StastisticsDownloader
 			{
 				WriteLine("If you are running this from a network share, this is not supported.");
 			}
+			catch (IndexOutOfRangeException)
+			{
+				System.Console.WriteLine("\n\nInvalid command line: A switch is missing its value.");
+			}
+			catch (FormatException)
+			{
+				System.Console.WriteLine("\n\nInvalid command line: A number is not valid.");
+			}
 		}
 
 		static public void WriteLine(string line)
@@ -174,13 +182,15 @@ namespace Halo3StastisticsDownloader
 
 				try
 				{
-					StreamWriter sw = File.AppendText(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Halo3Stats"), "Errors.txt"));
-					sw.WriteLine(DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
-					sw.WriteLine(Message);
-					sw.WriteLine(ex.ToString());
-					sw.WriteLine("---------------");
-					sw.Flush();
-					sw.Close();
+					using (StreamWriter sw = File.AppendText(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Halo3Stats"), "Errors.txt")))
+					{
+						sw.WriteLine(DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
+						sw.WriteLine(Message);
+						sw.WriteLine(ex.ToString());
+						sw.WriteLine("---------------");
+						sw.Flush();
+						sw.Close();
+					}
 				}
 				catch (Exception)
 				{

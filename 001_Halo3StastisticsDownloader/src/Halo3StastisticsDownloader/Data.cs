@@ -75,8 +75,12 @@ namespace Halo3StastisticsDownloader
                     value[i] = ".";
 
                 for (int j = i + 1; j < value.Length; j++)
+                {
+                    if (value[j].Length == 0)
+                        value[j] = ".";
                     if (value[i] == value[j])
                         value[j] += ".";
+                }
             }
             return value;
         }
@@ -96,7 +100,7 @@ namespace Halo3StastisticsDownloader
         public Data(string CurrentDirectory)
         {
             Context = new object();
-            lock (this)
+            lock (Items)
             {
                 InstanceCount++;
                 Items.Add(this);
@@ -140,9 +144,9 @@ namespace Halo3StastisticsDownloader
                         Player = a.Substring(7);
                 }
                 Context = prev.Context;
-                Interlocked.Increment(ref InstanceCount);
-                lock (this)
+                lock (Items)
                 {
+                    InstanceCount++;
                     Items.Add(this);
                 }
             }
@@ -158,7 +162,7 @@ namespace Halo3StastisticsDownloader
 
         public void Dispose()
         {
-            lock (this)
+            lock (Items)
             {
                 InstanceCount--;
                 Items.Remove(this);

@@ -332,14 +332,16 @@ namespace Halo3StastisticsDownloader
 
                                     int size = 2048;
                                     byte[] data = new byte[2048];
-                                    // Reading stops at the first short read. Read may return fewer
-                                    // bytes than the buffer before the end of the stream, which
-                                    // ends the loop early. Decoding each chunk on its own can also
-                                    // split a multi-byte UTF-8 character across two chunks.
-                                    while (size == data.Length)
+                                    // Reading goes on until Read returns 0, because a read may
+                                    // return fewer bytes than the buffer before the end. The
+                                    // decoder keeps a multi-byte UTF-8 character that is split
+                                    // across two chunks until its last byte arrives.
+                                    Decoder decoder = e.GetDecoder();
+                                    char[] chars = new char[e.GetMaxCharCount(data.Length)];
+                                    while (size > 0)
                                     {
                                         size = s.Read(data, 0, data.Length);
-                                        sb.Append(e.GetString(data, 0, size));
+                                        sb.Append(chars, 0, decoder.GetChars(data, 0, size, chars, 0));
                                     }
                                 }
                             }
@@ -403,6 +405,7 @@ namespace Halo3StastisticsDownloader
                     {
                         if (Data.Cancel)
                         {
+                            hwr.Close();
                             d.Dispose();
                             return;
                         }
@@ -415,10 +418,9 @@ namespace Halo3StastisticsDownloader
                             //we need to dump this to a local file
                             string strLocalpath = Path.Combine(d.GameCacheDirectory, "html.zip");
 
-                            // OpenOrCreate does not truncate the file. If the new archive is
-                            // shorter than an older one at the same path, leftover bytes stay at
-                            // the end of the file.
-                            using (FileStream FileWriter = new FileStream(strLocalpath, FileMode.OpenOrCreate))
+                            // Create truncates an older archive at the same path, so no
+                            // leftover bytes stay at the end of the file.
+                            using (FileStream FileWriter = new FileStream(strLocalpath, FileMode.Create))
                             {
                                 using (ZipOutputStream os = new ZipOutputStream(FileWriter))
                                 {
@@ -631,9 +633,10 @@ namespace Halo3StastisticsDownloader
                 Console.LogError("An error occurred in the Downloader, for player " + d.Player, e);
                 d.LogLine(d.Player, -1, -1, -1, Result.Error);
                 d.Dispose();
+                return;
             }
-            // d is disposed on every path. The cancel branches return early after disposing it
-            // themselves.
+            // d is disposed on every path. The cancel branches and the catch return early after
+            // disposing it themselves.
             d.Dispose();
         }
 
@@ -988,7 +991,7 @@ namespace Halo3StastisticsDownloader
 
                 if (Database.PlayerGameExists(d.GameID, GamertagID))
                 {
-                    if (d.ForceUpdate)
+                    if (d.ForceUpdate || !d.GameAlreadyInDatabase)
                     {
                         Database.PlayerGameUpdate(d.GameID, 
                             Victory, GamertagID, d.PlayerColors[i], PlayerRanks[i], 

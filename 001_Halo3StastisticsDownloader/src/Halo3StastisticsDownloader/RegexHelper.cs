@@ -34,9 +34,9 @@ namespace Halo3StastisticsDownloader
                     Reg = "(?is:_pnlOverview\"(?<PlayerRankHTML>.+?)top_medals_cont)"; break;
 
                 case Pattern.PlayerRanks:
-                    Reg = "(?is:PlayerDetails.+?background-color:#(?<Color>[0-9a-f]{6}).+?hlGamertag.+?>(?<Gamertag>.*?)<.+?colB.+?>(?<Rank>-|\\d*|DNF)\\w*?<.+?colLast.+?>(?<Score>.+?)<)"; break;
+                    Reg = "(?is:PlayerDetails.+?background-color:#(?<Color>[0-9a-f]{6}).+?hlGamertag.+?>(?<Gamertag>.*?)<.+?colB.+?>(?<Rank>-|DNF|\\d*)\\w*?<.+?colLast.+?>(?<Score>.+?)<)"; break;
                 case Pattern.TeamRanks:
-                    Reg = "(?is:background-color:#(?<Color>[0-9a-f]{6});\" height.+?name.>(?<Team>.+?Team)<.+?colB.+?>(?<Rank>-|\\d*|DNF)\\w*?<.+?colLast.+?>(?<Score>.+?)<)"; break;
+                    Reg = "(?is:background-color:#(?<Color>[0-9a-f]{6});\" height.+?name.>(?<Team>.+?Team)<.+?colB.+?>(?<Rank>-|DNF|\\d*)\\w*?<.+?colLast.+?>(?<Score>.+?)<)"; break;
 
                 case Pattern.UserGamesHTML:
                     Reg = @"(?is:Displaying page (?<CurrentPage>\d*) of (?<PageCount>\d*)(?<GameList>.+?)summary_container)"; break;
