@@ -60,6 +60,7 @@ namespace Halo3StatisticsViewer
             {
                 if (report.Ignore != null && report.Ignore.Contains(column.Index)) continue;
                 if (column.Index == report.Category) continue;
+                if (column.Index == report.XAxis) continue;
                 if (filter.IgnoredColumns().Contains(column.Index)) continue;
                 // These labels name the columns that become bars, and they must follow the same
                 // skipping rules as the value loop below or labels and bars will drift apart.
@@ -112,7 +113,7 @@ namespace Halo3StatisticsViewer
                         sb.Append(":\t");
                         sb.AppendLine(row.Cells[i].Value.ToString());
 
-                        if (i != report.XAxis)
+                        if (i != report.XAxis && i != report.Category)
                         {
                             if (report.Ignore == null || !report.Ignore.Contains(i))
                             {
@@ -120,11 +121,11 @@ namespace Halo3StatisticsViewer
                                 {
                                     // An empty cell is drawn as a bar of height 0, so the bar
                                     // positions stay lined up with the labels.
-                                    yValues.Add(report.XAxis == -1 ? j++ : (double)row.Cells[report.XAxis].Value, 0);
+                                    yValues.Add(report.XAxis == -1 ? j++ : Convert.ToDouble(row.Cells[report.XAxis].Value), 0);
                                 }
                                 else
                                 {
-                                    yValues.Add(report.XAxis == -1 ? j++ : (double)row.Cells[report.XAxis].Value, (double)row.Cells[i].Value);
+                                    yValues.Add(report.XAxis == -1 ? j++ : Convert.ToDouble(row.Cells[report.XAxis].Value), Convert.ToDouble(row.Cells[i].Value));
                                 }
                                 // count only goes up when a point is added, so the keys keep
                                 // matching the indexes in yValues.

@@ -80,10 +80,11 @@ namespace Halo3StatisticsViewer
                     ps.FontSize *= .9f;
             }
 
-            g.DrawString(ps.Player, new Font("Arial", ps.FontSize), Brushes.Black, new PointF(
-                ps.XPos * BoxWidth,
-                (ps.YPos + 1) * BoxHeight - g.MeasureString(ps.Player, new Font("Arial", ps.FontSize)).Height)
-            );
+            using (Font font = new Font("Arial", ps.FontSize))
+                g.DrawString(ps.Player, font, Brushes.Black, new PointF(
+                    ps.XPos * BoxWidth,
+                    (ps.YPos + 1) * BoxHeight - g.MeasureString(ps.Player, font).Height)
+                );
             g.Dispose();
 
             // The bitmap is stretched to the control, so the dirty rectangle is scaled by the
@@ -192,7 +193,8 @@ namespace Halo3StatisticsViewer
                 }
                 d.Dispose();
             }
-            down.Dispose();
+            if (down != null)
+                down.Dispose();
             CheckThreadCount.Enabled = false;
         }
 
@@ -330,6 +332,8 @@ namespace Halo3StatisticsViewer
 
                 foreach (PlayerSquare p in Players.Values)
                 {
+                    if (p.Player == "Errored Games")
+                        continue;
                     // Each player except the "Errored Games" tile is worth 1/(Players.Count-1). A
                     // finished game on an unfinished player adds only 4% of one page share, e.g. 2
                     // players and 10 pages give 0.5*0.1*0.04 = 0.2% per finished page.
@@ -352,13 +356,13 @@ namespace Halo3StatisticsViewer
                 TimeSpan remainingTime = totalEstimatedTime.Subtract(elapsedTime);
                 if (Halo3StastisticsDownloader.Data.OutOfRoom)
                     this.Text = String.Format("{1} Current threads: {0} Complete: {2:P} Elapsed: {3:00}:{4:00}:{5:00}", Halo3StastisticsDownloader.Data.InstanceCount - 1, closing ? " **Stopping. Hard drive out of room.**" : "", PercentComplete,
-                            elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds);
+                            (int)elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds);
                 else if (elapsedTime.TotalMinutes >= 1 && !closing)
                     this.Text = String.Format("Current threads: {0} {1} Complete: {2:P} {9} Elapsed: {3:00}:{4:00}:{5:00} Estimated Remaining: {6:00}:{7:00}:{8:00}", Halo3StastisticsDownloader.Data.InstanceCount - 1, "", PercentComplete,
-                                elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds, remainingTime.TotalHours, remainingTime.Minutes, remainingTime.Seconds, TryingErroredGames ? "Retrying Errored Games" : "");
+                                (int)elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds, (int)remainingTime.TotalHours, remainingTime.Minutes, remainingTime.Seconds, TryingErroredGames ? "Retrying Errored Games" : "");
                 else
                     this.Text = String.Format("{1} Current threads: {0} Complete: {2:P} Elapsed: {3:00}:{4:00}:{5:00}", Halo3StastisticsDownloader.Data.InstanceCount - 1, closing ? " **Closing, please wait a moment**" : "", PercentComplete,
-                            elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds);
+                            (int)elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds);
             }
             else
             {

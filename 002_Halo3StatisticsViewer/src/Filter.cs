@@ -164,11 +164,11 @@ namespace Halo3StatisticsViewer
         }
         public void Position()
         {
-            // If placing the form beside the owner would run past the screen width, overlay the
+            // If placing the form beside the owner would run past the screen's right edge, overlay the
             // owner's right edge instead. The top is dropped by the owner's non-client height less
             // twice this form's side border. For example, 38 - 2*4 puts it 30 pixels below the
             // owner's top.
-            if (parent.Right + this.Width > Screen.GetBounds(this).Width)
+            if (parent.Right + this.Width > Screen.GetBounds(this).Right)
             {
                 this.Left = this.parent.Left + this.parent.Width - this.Width;
                 this.Top = this.parent.Top + (this.parent.Height - this.parent.ClientSize.Height - 2 * ((Width - ClientSize.Width) / 2));

@@ -68,7 +68,7 @@ namespace Halo3StatisticsViewer
                 // The key matches the bar's X position, so the details text can be looked up from
                 // the bar's Tag by point index.
                 dic.Add(count, sb.ToString());
-                values.Add(count++, (double)item.Cells[report.Y1Axis].Value);
+                values.Add(count++, Convert.ToDouble(item.Cells[report.Y1Axis].Value));
                 if (report.Category > -1)
                 {
                     labels.Add(item.Cells[report.Category].Value.ToString());

@@ -50,14 +50,12 @@ namespace Halo3StatisticsViewer
 
                 for (int i = 0; i < Data.Columns.Count; i++)
                 {
-                    // Unlike the bar charts, this does not check report.Ignore for null before
-                    // using it.
-                    if (report.Ignore.Contains(i)) continue;
+                    if (report.Ignore != null && report.Ignore.Contains(i)) continue;
                     // Check for visual filtering
                     if (filter.IgnoredColumns().Contains(i)) continue;
-                    // The category column is not skipped, so it is cast to double along with the
-                    // other cells.
-                    Pane.AddPieSlice((double)row.Cells[i].Value, RandomColor(), 0, Data.Columns[i].HeaderText);
+                    // The category column names the row, so it gets no slice.
+                    if (i == report.Category) continue;
+                    Pane.AddPieSlice(Convert.ToDouble(row.Cells[i].Value), RandomColor(), 0, Data.Columns[i].HeaderText);
                 }
 
             }

@@ -161,8 +161,9 @@ namespace Halo3StatisticsViewer
         protected Color RandomColor()
         {
             Color c = Color.White;
-            // The loop runs only while c is White, so the first color drawn is kept.
-            while (c == Color.White && (c.GetSaturation() < .50 && c.GetBrightness() > 0.50))
+            // Pale colors (low saturation and high brightness) are drawn again, so curves stand
+            // out on the white chart fill.
+            while (c == Color.White || (c.GetSaturation() < .50 && c.GetBrightness() > 0.50))
                 c = Color.FromArgb(r.Next(256), r.Next(256), r.Next(256));
             return c;
         }
@@ -216,9 +217,9 @@ namespace Halo3StatisticsViewer
                         sb.Append(":\t");
                         sb.AppendLine(r.Cells[i].Value.ToString());
                     }
-                    // Unlike the filter check above, this reads report.Category directly, so a
-                    // Category of -1 is not mapped to column 0.
-                    string label = r.Cells[report.Category].Value.ToString();
+                    // With no category column (-1) every row goes on one line, named after the
+                    // Y column.
+                    string label = report.Category == -1 ? Data.Columns[report.Y1Axis].HeaderText : r.Cells[report.Category].Value.ToString();
                     if (!Lines.ContainsKey(label))
                     {
                         Lines.Add(label, Pane.AddCurve(label, null, this.RandomColor()));
@@ -231,7 +232,7 @@ namespace Halo3StatisticsViewer
                     }
                     // Each line plots a cumulative total: Y values 2, 3, 1 are drawn as 2, 5, 6.
                     // Rows must arrive in date order for the line to read correctly.
-                    LineValues[label] += (double)r.Cells[report.Y1Axis].Value;
+                    LineValues[label] += Convert.ToDouble(r.Cells[report.Y1Axis].Value);
                     Lines[label].AddPoint(new XDate((DateTime)r.Cells[report.XAxis].Value).XLDate, LineValues[label]);
                     ((Dictionary<int, string>)Lines[label].Tag).Add(Lines[label].Points.Count - 1, sb.ToString());
                 }

@@ -114,9 +114,15 @@ namespace Halo3StatisticsViewer
 
         void ReportsChangedPF(Object source, FileSystemEventArgs e)
         {
-            // The copy overwrites the file and is not guarded. If the source is still locked by
-            // the writer, the exception is raised on the watcher's thread.
-            File.Copy(e.FullPath, Path.Combine(DatabasePath, e.Name), true);
+            // The copy overwrites the file. A source still locked by its writer is skipped here,
+            // since an exception on the watcher's thread would end the application.
+            try
+            {
+                File.Copy(e.FullPath, Path.Combine(DatabasePath, e.Name), true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         void ReportsChangedAppData(Object source, FileSystemEventArgs e)
@@ -208,10 +214,9 @@ namespace Halo3StatisticsViewer
                     Report NewReport = null;
                     while (Line != null)
                     {
-                        // The result of Trim is thrown away, so lines are compared untrimmed. A
-                        // "-" with trailing spaces is therefore treated as SQL text, not as a
+                        // Lines are compared trimmed, so a "-" with trailing spaces is still a
                         // separator.
-                        Line.Trim();
+                        Line = Line.Trim();
                         if (Line == "-")
                         {
                             bInHeader = true;

@@ -114,6 +114,38 @@ namespace Halo3Statistics.Tests
         }
 
         [Fact]
+        public void ReportsWithWholeNumbersAndOtherColumnChoicesDraw()
+        {
+            Directory.CreateDirectory(DataFolder);
+            File.WriteAllText(Path.Combine(DataFolder, "Reports2.txt"), string.Join("\n",
+                "-", "Title:All Players: Games Played", "Type:2", "Category:0", "Y1Axis:1",
+                "SELECT p.Player, COUNT(*) AS Games FROM PlayerGames pg INNER JOIN Players p ON p.PlayerID = pg.PlayerID GROUP BY p.Player ORDER BY p.Player",
+                "-", "Title:Player: Totals by Map", "Type:3", "Category:0", "XAxis:1",
+                "SELECT m.MapName, COUNT(*) AS Games, SUM(pg.Kills) AS Kills, SUM(pg.Deaths) AS Deaths",
+                "FROM (PlayerGames pg INNER JOIN Games g ON g.GameID = pg.GameID) INNER JOIN Maps m ON m.MapID = g.MapID",
+                "WHERE pg.PlayerID = [nPlayerID] GROUP BY m.MapName ORDER BY m.MapName",
+                "-", "Title:Player: Totals", "Type:4", "Category:0",
+                "SELECT p.Player, SUM(pg.Kills) AS Kills, SUM(pg.Deaths) AS Deaths FROM PlayerGames pg INNER JOIN Players p ON p.PlayerID = pg.PlayerID WHERE pg.PlayerID = [nPlayerID] GROUP BY p.Player",
+                "-", "Title:Player: Total Kills", "Type:1", "XAxis:0", "Y1Axis:1",
+                "SELECT g.[Date], pg.Kills FROM PlayerGames pg INNER JOIN Games g ON g.GameID = pg.GameID WHERE pg.PlayerID = [nPlayerID] ORDER BY g.[Date]"));
+            OpenWithGames();
+
+            RunReport("All Players:Games Played");
+            Assert.Equal(new[] { 5.0, 5, 1, 1 }, ((PointPairList)Pane.CurveList.Single().Points).Select(p => p.Y));
+
+            RunReport("Player:Totals by Map");
+            Assert.Equal(new[] { "Kills", "Deaths" }, Pane.XAxis.Scale.TextLabels);
+            Assert.Equal(new[] { "Foundry", "Guardian" }, Pane.CurveList.Select(c => c.Label.Text));
+            Assert.All(Pane.CurveList, c => Assert.Equal(2, c.Points.Count));
+
+            RunReport("Player:Totals");
+            Assert.Equal(new[] { "Kills", "Deaths" }, Pane.CurveList.Select(c => c.Label.Text));
+
+            RunReport("Player:Total Kills");
+            Assert.Equal(80.0, Pane.CurveList.Single(c => c.Label.Text == "Kills").Points[4].Y);
+        }
+
+        [Fact]
         public void CompressTimeSpacesTheGamesEvenly()
         {
             OpenWithGames();
