@@ -164,7 +164,7 @@ namespace Halo3StatisticsViewer
         }
         public void Position()
         {
-            // If placing the form beside the owner would run past the screen's right edge, overlay the
+            // If placing the form beside the owner would run past the screen's edge, overlay the
             // owner's right edge instead. The top is dropped by the owner's non-client height less
             // twice this form's side border. For example, 38 - 2*4 puts it 30 pixels below the
             // owner's top.
