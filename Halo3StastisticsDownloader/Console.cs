@@ -7,7 +7,7 @@ namespace Halo3StastisticsDownloader
 {
 	class Console
 	{
-		static private Object o = new Object();
+		static private Object outputLock = new Object();
 
 		static void Main(string[] args)
 		{
@@ -157,7 +157,7 @@ namespace Halo3StastisticsDownloader
 		{
 			// The shared lock keeps lines from concurrent downloads from interleaving; LogError
 			// takes the same lock again, which is allowed because Monitor locks are re-entrant.
-			lock (o)
+			lock (outputLock)
 			{
 				if (Data.InstanceCount == 0)
 				{
@@ -174,7 +174,7 @@ namespace Halo3StastisticsDownloader
 
 		static public void LogError(string Message, Exception ex)
 		{
-			lock (o)
+			lock (outputLock)
 			{
 				WriteLine(Message);
 				WriteLine(ex.ToString());

@@ -121,11 +121,9 @@ namespace Halo3StastisticsDownloader
 
             d.Player = "Errored Games";
             d.ForceUpdate = true;
-            List<int> erroredGames = null;
-
             // Database is assigned only in DownloadUser and DownloadGame. If neither has run
             // before this call, the field is still null here.
-            erroredGames = Database.GameErrors();
+            List<int> erroredGames = Database.GameErrors();
 
             if (erroredGames.Count > 0) { Console.WriteLine("Retrying Errored Games"); }
 
@@ -134,7 +132,7 @@ namespace Halo3StastisticsDownloader
             {
                 // Progress is shown as pages of 25 games. For example, with 60 errors the total is
                 // (int)(2.4 + .5) + 1 = 3, and game 26 reports page 26 / 25 + 1 = 2.
-                d.LogLine("Errored Games", ec / 25 + 1, (int)((double)erroredGames.Count / 25.0 + .5) + 1, game, Result.Starting);
+                d.LogLine("Errored Games", ec / 25 + 1, (int)(erroredGames.Count / 25.0 + .5) + 1, game, Result.Starting);
 
                 Data tmpData = new Data(d, null, "", DataPurpose.None);
                 DownloadGame(game, tmpData);
@@ -227,13 +225,12 @@ namespace Halo3StastisticsDownloader
                     Database = new DatabaseHelper(DatabaseConnection);
                 }
 
-                int GameIDFromTable = 0;
+                int ErrorCount = 0;
                 // A placeholder game row is added before the download so that a failed parse
-                // leaves a record behind, which appears to be what Database.GameErrors later
-                // returns.
+                // leaves a record behind, which Database.GameErrors later returns.
                 lock (d.Context)
                 {
-                    bool GameExists = Database.GameExists(GameID, true, out GameIDFromTable);
+                    bool GameExists = Database.GameExists(GameID, true, out ErrorCount);
                     if (!GameExists)
                     {
                         Database.GameAdd(GameID);
@@ -371,8 +368,7 @@ namespace Halo3StastisticsDownloader
             // Result.Error is the return value when ParseGamePage fails with anything other than
             // an OleDb error. In that case the cache is deleted so the page is fetched again.
             // DBError keeps the cache.
-            Result res = Result.Error;
-            res = ParseGamePage(d, sb.ToString(), DateTimeOfCachedFile);
+            Result res = ParseGamePage(d, sb.ToString(), DateTimeOfCachedFile);
             if (res == Result.Error)
             {
                 File.Delete(Path.Combine(d.GameCacheDirectory, "html.zip"));
@@ -563,7 +559,7 @@ namespace Halo3StastisticsDownloader
                     }
                     else
                     {
-                        int GameIDFromTable = 0;
+                        int ErrorCount = 0;
                         bool GameExists = true;
                         // The list dates must match the en-US "G" pattern exactly, or ParseExact
                         // throws and the rest of this page is abandoned.
@@ -578,7 +574,7 @@ namespace Halo3StastisticsDownloader
                         {
                             lock (d.Context)
                             {
-                                GameExists = Database.GameExists(int.Parse(GameID[i]), false, out GameIDFromTable);
+                                GameExists = Database.GameExists(int.Parse(GameID[i]), false, out ErrorCount);
                             }
                             if (GameExists && !d.ForceUpdate)
                             {
@@ -730,7 +726,7 @@ namespace Halo3StastisticsDownloader
 
             for (int mc = 0; mc < MedalID.Length; mc++)
             {
-                int dbGameID = Database.Medals.GetID(MedalID[mc], Titles[mc], Descriptions[mc]);
+                Database.Medals.GetID(MedalID[mc], Titles[mc], Descriptions[mc]);
             }
         }
 
@@ -749,7 +745,7 @@ namespace Halo3StastisticsDownloader
             nonFFA.AddRange(new string[] { "0d561a", "172fb5", "261504", "361436", "a13b18", "c61f1f", "c89500", "d842c3" });
             // Only the first player's colour is checked. If it is one of the listed team colours,
             // the game is scored per team.
-            bool csgametnot1v1 = nonFFA.Contains(d.PlayerColors[0]);
+            bool isTeamGame = nonFFA.Contains(d.PlayerColors[0]);
             float currentdiffmedals = 0;
             int lastFullIndex = -1;
 
@@ -777,7 +773,7 @@ namespace Halo3StastisticsDownloader
                 
                 // Teams are assumed to be contiguous in d.Players. A colour change, or the last
                 // player, closes the current group from lastFullIndex+1 to i.
-                if(csgametnot1v1)
+                if(isTeamGame)
                 if (i == d.Players.Length - 1
                     || d.PlayerColors[i] != d.PlayerColors[i + 1])
                 {
@@ -807,7 +803,7 @@ namespace Halo3StastisticsDownloader
                 }
             }
 
-            if (!csgametnot1v1)
+            if (!isTeamGame)
             {
                 for (int pl = 0; pl < d.Players.Length; pl++)
                 {
@@ -829,7 +825,7 @@ namespace Halo3StastisticsDownloader
         private Result ParseGameHeader(Data d, String HTML, DateTime DateOfFile)
         {
             bool GameExists = false;
-            int GameIDFromTable = 0;
+            int ErrorCount = 0;
             if (!(HTML.Contains(d.GameID.ToString())))
             {
                 Console.WriteLine("***Game page did not contain GameID: " + d.GameID);
@@ -847,14 +843,14 @@ namespace Halo3StastisticsDownloader
                 d.UserIsFinished = true;
                 return Result.GameNotNeeded;
             }
-            d.GameAlreadyInDatabase = Database.GameExists(d.GameID, false, out GameIDFromTable);
+            d.GameAlreadyInDatabase = Database.GameExists(d.GameID, false, out ErrorCount);
             if (d.GameAlreadyInDatabase && !d.ForceUpdate)
             {
                 return Result.GameNotNeeded;
             }
-            GameExists = Database.GameExists(d.GameID, true, out GameIDFromTable);
+            GameExists = Database.GameExists(d.GameID, true, out ErrorCount);
             // The value from the table is incremented before GameUpdate uses it.
-            GameIDFromTable++;
+            ErrorCount++;
             int iMap = Database.Maps.GetID(Regex.ParseSingle(Pattern.GameSummary, HTML, "Map", DateOfFile));
             d.PlaylistID = Database.Playlists.GetID(Regex.ParseSingle(Pattern.GameSummary, HTML, "Playlist", DateOfFile));
             d.GameTypeID = Database.GameTypes.GetID(Regex.ParseSingle(Pattern.GameSummary, HTML, "GameType", DateOfFile));
@@ -870,7 +866,7 @@ namespace Halo3StastisticsDownloader
             {
                 if (d.ForceUpdate || !d.GameAlreadyInDatabase)
                 {
-                    Database.GameUpdate(d.GameID, GameDate, d.GameTypeID, iMap, d.PlaylistID, gameLength, d.ReliableGame, GameIDFromTable);
+                    Database.GameUpdate(d.GameID, GameDate, d.GameTypeID, iMap, d.PlaylistID, gameLength, d.ReliableGame, ErrorCount);
                     return Result.GameParsed;//we're done!
                 }
             }
@@ -974,7 +970,7 @@ namespace Halo3StastisticsDownloader
                 }
 
                 int GamertagID = Database.Players.GetID(d.Players[i]);
-                string GamertagColorID1 = Database.Colors.GetID(d.PlayerColors[i]);
+                Database.Colors.GetID(d.PlayerColors[i]);
 
                 int Victory = 0;
                 // When every rank is 0 or unparsed, everyone counts as a winner.
@@ -986,7 +982,7 @@ namespace Halo3StastisticsDownloader
                 {
                     // Anyone in the top half of ranks wins. For example, with a worst rank of 4,
                     // ranks 1 and 2 win and ranks 3 and 4 lose.
-                    Victory = (double)PlayerRanksValue / (double)highTeamScore <= 0.5 ? 1 : -1;
+                    Victory = (double)PlayerRanksValue / highTeamScore <= 0.5 ? 1 : -1;
                 }
 
                 if (Database.PlayerGameExists(d.GameID, GamertagID))
