@@ -44,14 +44,14 @@ namespace Halo3StatisticsViewer
             {
                 while (QueryResults.Read())
                 {
-                    object[] values2 = new object[schemaTable.Rows.Count];
-                    for (int i = 0; i < values2.Length; i++)
+                    object[] row = new object[schemaTable.Rows.Count];
+                    for (int i = 0; i < row.Length; i++)
                     {
-                        // Null database values become 0.0 so the casts to double further down do
-                        // not fail on DBNull.
-                        values2[i] = (QueryResults[i] == DBNull.Value ? 0d : QueryResults[i]);
+                        // Null database values become 0.0 so the conversions to double further
+                        // down do not fail on DBNull.
+                        row[i] = (QueryResults[i] == DBNull.Value ? 0d : QueryResults[i]);
                     }
-                    Data.Rows.Add(values2);
+                    Data.Rows.Add(row);
                 }
             }
 

@@ -89,8 +89,8 @@ namespace Halo3StatisticsViewer
 
             // The bitmap is stretched to the control, so the dirty rectangle is scaled by the
             // control/image ratio and padded by 2 pixels to cover rounding.
-            float wr = ((float)pictureBox1.Width) / ((float)pictureBox1.Image.Width);
-            float hr = ((float)pictureBox1.Height) / ((float)pictureBox1.Image.Height);
+            float wr = (float)pictureBox1.Width / pictureBox1.Image.Width;
+            float hr = (float)pictureBox1.Height / pictureBox1.Image.Height;
 
             pictureBox1.Invalidate(new Rectangle((int)(ps.XPos * BoxWidth * wr) - 2, (int)(ps.YPos * BoxHeight * hr) - 2, (int)(BoxWidth * wr) + 4, (int)(BoxHeight * hr) + 4));
             pictureBox1.Update();

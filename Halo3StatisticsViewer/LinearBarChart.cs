@@ -40,14 +40,14 @@ namespace Halo3StatisticsViewer
             {
                 while (QueryResults.Read())
                 {
-                    object[] values2 = new object[schemaTable.Rows.Count];
-                    for (int i2 = 0; i2 < values2.Length; i2++)
+                    object[] row = new object[schemaTable.Rows.Count];
+                    for (int i = 0; i < row.Length; i++)
                     {
-                        // Null database values become 0.0 so the later cast of the Y value to
-                        // double does not fail on DBNull.
-                        values2[i2] = (QueryResults[i2] == DBNull.Value ? 0d : QueryResults[i2]);
+                        // Null database values become 0.0 so the later conversion of the Y value
+                        // to double does not fail on DBNull.
+                        row[i] = (QueryResults[i] == DBNull.Value ? 0d : QueryResults[i]);
                     }
-                    Data.Rows.Add(values2);
+                    Data.Rows.Add(row);
                 }
             }
 
@@ -58,11 +58,11 @@ namespace Halo3StatisticsViewer
                 // cell's text.
                 if (filter.IgnoredRows().Contains(item.Cells[report.Category == -1 ? 0 : report.Category].Value.ToString())) continue;
                 StringBuilder sb = new StringBuilder();
-                for (int i2 = 0; i2 < item.Cells.Count; i2++)
+                for (int i = 0; i < item.Cells.Count; i++)
                 {
-                    sb.Append(Data.Columns[i2].HeaderText);
+                    sb.Append(Data.Columns[i].HeaderText);
                     sb.Append(":\t");
-                    sb.AppendLine(item.Cells[i2].Value.ToString());
+                    sb.AppendLine(item.Cells[i].Value.ToString());
                 }
 
                 // The key matches the bar's X position, so the details text can be looked up from
@@ -78,12 +78,12 @@ namespace Halo3StatisticsViewer
             // Turn the legend off if we have more than 50 series (otherwise the legend menu slows us down)
 
             // Have to add Z values (used to calculate colours)
-            for (int i2 = 0; i2 < count; i2++)
+            for (int i = 0; i < count; i++)
             {
                 // Integer division gives the first bar the largest Z, for example count 10 gives Z
                 // values 10, 5, 3, 2, 2, 1 and so on; with RangeMin 0 and RangeMax 4, every Z of 4
                 // or more gets the last gradient colour.
-                values[i2].Z = count / (i2 + 1);
+                values[i].Z = count / (i + 1);
             }
 
             // The curve list was cleared above and no bar is added before this check, so the count

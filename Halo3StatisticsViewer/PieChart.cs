@@ -30,14 +30,14 @@ namespace Halo3StatisticsViewer
                 DataTable schemaTable = QueryResults.GetSchemaTable();
                 while (QueryResults.Read())
                 {
-                    object[] values2 = new object[schemaTable.Rows.Count];
-                    for (int i = 0; i < values2.Length; i++)
+                    object[] row = new object[schemaTable.Rows.Count];
+                    for (int i = 0; i < row.Length; i++)
                     {
-                        // Null database values become 0.0 so the cast to double when adding a
-                        // slice does not fail.
-                        values2[i] = (QueryResults[i] == DBNull.Value ? 0d : QueryResults[i]);
+                        // Null database values become 0.0 so the conversion to double when adding
+                        // a slice does not fail.
+                        row[i] = (QueryResults[i] == DBNull.Value ? 0d : QueryResults[i]);
                     }
-                    Data.Rows.Add(values2);
+                    Data.Rows.Add(row);
                 }
             }
 

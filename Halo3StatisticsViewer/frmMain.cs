@@ -685,7 +685,7 @@ namespace Halo3StatisticsViewer
                     // The ToFileTime suffix makes the temporary name unique. Leftover "-TEMP-"
                     // files are deleted the next time PopulateDatabaseDropdown runs.
                     string NewDatabase = Path.Combine(DatabasePath, CurrentDatabase + "-TEMP-" + DateTime.Now.ToFileTime() + ".mdb");
-                    string CurrentDatabase2 = Path.Combine(DatabasePath, CurrentDatabase + ".mdb");
+                    string CurrentDatabaseFile = Path.Combine(DatabasePath, CurrentDatabase + ".mdb");
                     object[] paras = {
                         Connection.ConnectionString,
                         String.Format("Provider=Microsoft.Jet.OLEDB.4.0;" +
@@ -713,10 +713,10 @@ namespace Halo3StatisticsViewer
                             // whole MB, so a database under 1 MB shows 0.
                             MessageBox.Show(String.Format("Old size: {1} MB\nNew size: {0} MB",
                                 new FileInfo(NewDatabase).Length / 1024 / 1024,
-                                new FileInfo(CurrentDatabase2).Length / 1024 / 1024));
+                                new FileInfo(CurrentDatabaseFile).Length / 1024 / 1024));
                         }
-                        File.Delete(CurrentDatabase2);
-                        File.Move(NewDatabase, CurrentDatabase2);
+                        File.Delete(CurrentDatabaseFile);
+                        File.Move(NewDatabase, CurrentDatabaseFile);
                         Connection.Open();
                         return true;
                     }
